@@ -1,0 +1,11 @@
+namespace TorroVik.ViewModel
+{
+    public enum SimpleMsgType
+    {
+        Undefined,
+        Error,
+        Warning,
+        Info,
+        Success
+    }
+}
