@@ -20,4 +20,17 @@ namespace Interop.SECSERVEROBJECTLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         string GetRedunServers([In][MarshalAs(UnmanagedType.BStr)] string server, [MarshalAs(UnmanagedType.BStr), Out] out string leaderServer, [MarshalAs(UnmanagedType.BStr), Out] out string redundservers);
     }
+
+    // The SLM client's default interface, reached through IDispatch by member name.
+    // Its IID is not in this repository: the Guid below is a placeholder, to be replaced
+    // by the one in the SLM client's type library.
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("42D7FA35-0F0C-4956-BC84-6CD2C6C435DF")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface SecServer
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void InitStandaloneSystem([In][MarshalAs(UnmanagedType.BStr)] string licName, [In][MarshalAs(UnmanagedType.BStr)] string licVer, [MarshalAs(UnmanagedType.BStr)] ref string errstr);
+    }
 }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TorroVik
+{
+    public partial class App : Application
+    {
+    }
+}
