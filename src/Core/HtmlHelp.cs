@@ -27,6 +27,7 @@ namespace TorroVik.Core
             }
 
             strRenleToDir = Convert.ToString(IxreRioCommonDir.GetValue(strRenleTo_RegKey));
+            IxreRioCommonDir.Close();
 
 
             if (string.IsNullOrWhiteSpace(strRenleToDir))
@@ -57,6 +58,7 @@ namespace TorroVik.Core
             strLandingPagePath = Convert.ToString(IxrerioPrdInstallDir.GetValue(strLandingPagePath_Key));
             strHelpExtractExePath = Convert.ToString(IxrerioPrdInstallDir.GetValue(strHelpExtractExePath_Key));
             strHtmlDir = Convert.ToString(IxrerioPrdInstallDir.GetValue(strRegKeyHtmlHelpLocation));
+            IxrerioPrdInstallDir.Close();
 
             string TopicHelpPath = Path.Combine(strHtmlDir, strHtmlHelp_Dll);
 

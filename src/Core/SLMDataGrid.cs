@@ -61,8 +61,8 @@ namespace TorroVik.Core
             var cellStyleTemplate = new Style(typeof(DataGridCell));
             cellStyleTemplate.Setters.Add(new Setter(ForegroundProperty, (Brush)(Foreground = new SolidColorBrush(convertedColor))));
             cellStyleTemplate.Setters.Add(new Setter(BackgroundProperty, (Brush)(Background = Brushes.Transparent)));
-            cellStyleTemplate.Setters.Add(new Setter(BorderBrushProperty, (Brush)(Background = Brushes.Transparent)));
-            cellStyleTemplate.Setters.Add(new Setter(FocusableProperty, Focusable = false));
+            cellStyleTemplate.Setters.Add(new Setter(BorderBrushProperty, (Brush)(BorderBrush = Brushes.Transparent)));
+            cellStyleTemplate.Setters.Add(new Setter(FocusableProperty, false));
             cellStyleTemplate.Setters.Add(new Setter(MarginProperty, new Thickness(5, 4, 5, 0)));
 
             var cellStyle = new Style(typeof(DataGridCell), cellStyleTemplate);
@@ -305,6 +305,10 @@ namespace TorroVik.Core
                         break;
                     }
             }
+
+            if (e.Handled)
+                foreach (var other in Columns)
+                    if (other != column) other.SortDirection = null;
         }
     }
 

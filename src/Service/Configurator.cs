@@ -251,6 +251,7 @@ namespace TorroVik.Service
                     var val = loksey.GetValue(serverName).ToString();
                     serverlist[i] = val;
                 }
+                loksey.Close();
                 string servername = string.Empty;
                 foreach (string server in serverlist)
                 {
@@ -315,6 +316,7 @@ namespace TorroVik.Service
                     }
                 }
                 catch { }
+                registryKey.Close();
             }
 
             DisableUserView = optionItems;
@@ -349,13 +351,15 @@ namespace TorroVik.Service
         {
             Server server = null;
             try{
-                Ping ping = new Ping();
-                var pingReply = ping.Send(serverName);
-                if(pingReply!=null && pingReply.Status != IPStatus.Success)
+                using (Ping ping = new Ping())
                 {
-                    IPAddress[] hostIps = Dns.GetHostAddresses(serverName);
-                    if (hostIps[0].ToString() == IPAddress.Parse("127.0.0.1").ToString())
-                        return null;
+                    var pingReply = ping.Send(serverName);
+                    if(pingReply!=null && pingReply.Status != IPStatus.Success)
+                    {
+                        IPAddress[] hostIps = Dns.GetHostAddresses(serverName);
+                        if (hostIps[0].ToString() == IPAddress.Parse("127.0.0.1").ToString())
+                            return null;
+                    }
                 }
             }
                 catch

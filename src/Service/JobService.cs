@@ -30,9 +30,15 @@ namespace TorroVik.Service
             {
                 semaphore = GetSemaphore();
                 semaphore.WaitOne();
-                StreamReader sreader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-                data = sreader.ReadToEnd();
-                semaphore.Release();
+                try
+                {
+                    using (StreamReader sreader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        data = sreader.ReadToEnd();
+                }
+                finally
+                {
+                    semaphore.Release();
+                }
             }
             catch (Exception ex)
             {
@@ -55,8 +61,14 @@ namespace TorroVik.Service
             {
                 semaphore = this.GetSemaphore();
                 semaphore.WaitOne();
-                File.WriteAllText(path, text);
-                semaphore.Release();
+                try
+                {
+                    File.WriteAllText(path, text);
+                }
+                finally
+                {
+                    semaphore.Release();
+                }
             }
             catch (Exception ex)
             {
@@ -81,6 +93,7 @@ namespace TorroVik.Service
             {
                 if (Semaphore.TryOpenExisting(_semaphoreName, out semaphore))
                 {
+                    semaphore.Close();
                     semaphore = Semaphore.OpenExisting(_semaphoreName);
                     newSemaphore = false;
                 }
@@ -125,6 +138,7 @@ namespace TorroVik.Service
                         if (tool.ExecutionCommand.EndsWith("exe", StringComparison.CurrentCultureIgnoreCase))
                         {
                             tool.ProcessRunning = Process.Start(tool.ExecutionCommand);
+                            open = true;
                         }
                         else if (tool.IsHta)
                         {
@@ -136,8 +150,8 @@ namespace TorroVik.Service
                                 FileName = "mshta.exe"
                             };
                             tool.ProcessRunning = Process.Start(startinfo);
+                            open = true;
                         }
-                        open = true;
                     }
                     catch (Exception)
                     {

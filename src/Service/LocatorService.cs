@@ -31,7 +31,7 @@ namespace TorroVik.Service
                         _key = pathref.Substring(pathref.IndexOf('\\') + 1, pathref.LastIndexOf('\\') - pathref.IndexOf('\\'));
                         _location = pathref.Substring(pathref.LastIndexOf("\\") + 1);
                         RegistryKey regkey = Registry.LocalMachine.OpenSubKey(_key);
-                        _installPath = regkey.GetValue(_location).ToString();
+                        _installPath = regkey.GetValue(_location)?.ToString();
                         regkey.Close();
                     }
                     else if (_type == "EnvironmentVariable")
