@@ -54,7 +54,7 @@ namespace TorroVik.Core
             {
                 strProduct_VersionPrefix = strProduct_Version;
             }
-            string strRegKeyHtmlHelpLocation = strHtmlHelpFolderLocation1 + strProduct_VersionPrefix + strHtmlHelpFolderLocation2;	// HtmlHelpXFolderLocation // X is version
+            string strRegKeyHtmlHelpLocation = strHtmlHelpFolderLocationPrefix + strProduct_VersionPrefix + strHtmlHelpFolderLocationSuffix;	// HtmlHelpXFolderLocation // X is version
             strLandingPagePath = Convert.ToString(IxrerioPrdInstallDir.GetValue(strLandingPagePath_Key));
             strHelpExtractExePath = Convert.ToString(IxrerioPrdInstallDir.GetValue(strHelpExtractExePath_Key));
             strHtmlDir = Convert.ToString(IxrerioPrdInstallDir.GetValue(strRegKeyHtmlHelpLocation));
@@ -141,8 +141,8 @@ namespace TorroVik.Core
         private const string strLandingPagePath_Key = "HtmlHelpRoot";
         private const string strHelpExtractExePath_Key = "HtmlHelpExtractor";
 
-        private const string strHtmlHelpFolderLocation1 = "HtmlHelp";
-        private const string strHtmlHelpFolderLocation2 = "FolderLocation";
+        private const string strHtmlHelpFolderLocationPrefix = "HtmlHelp";
+        private const string strHtmlHelpFolderLocationSuffix = "FolderLocation";
         private const string strHtmlHelp_Dll = "BelneLia.HtmlHelp.StrongNameInvoke.dll";
 
         private Assembly _helpDllVar;

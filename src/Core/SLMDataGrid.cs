@@ -284,11 +284,11 @@ namespace TorroVik.Core
                 case "Tokens in Use":
                     {
                         e.Handled = true;
-                        var directionLicInUsage = (column.SortDirection == ListSortDirection.Ascending) ?
+                        var directionTokensInUse = (column.SortDirection == ListSortDirection.Ascending) ?
                             ListSortDirection.Descending : ListSortDirection.Ascending;
-                        column.SortDirection = directionLicInUsage;
+                        column.SortDirection = directionTokensInUse;
                         var dataView = (ListCollectionView)CollectionViewSource.GetDefaultView(ItemsSource);
-                        var sort = new TokensInUseSort(directionLicInUsage);
+                        var sort = new TokensInUseSort(directionTokensInUse);
                         if (dataView != null) dataView.CustomSort = sort;
                         break;
                     }

@@ -239,19 +239,19 @@ namespace TorroVik.Service
 
         private void LoadServerItemsFromRegistry()
         {
-            RegistryKey loksey = Registry.LocalMachine.OpenSubKey(SERVER_ITEMS_KEY);
-            if (loksey != null)
+            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(SERVER_ITEMS_KEY);
+            if (registryKey != null)
             {
-                string[] serverKeys = loksey.GetValueNames();
+                string[] serverKeys = registryKey.GetValueNames();
                 string[] serverlist = new string[serverKeys.Length];
 
                 for (int i = 0; i < serverKeys.Length; i++)
                 {
                     var serverName = serverKeys[i];
-                    var val = loksey.GetValue(serverName).ToString();
+                    var val = registryKey.GetValue(serverName).ToString();
                     serverlist[i] = val;
                 }
-                loksey.Close();
+                registryKey.Close();
                 string servername = string.Empty;
                 foreach (string server in serverlist)
                 {
@@ -297,29 +297,29 @@ namespace TorroVik.Service
         public void LoadOptionsFromRegistry()
         {
 
-            bool? optionItems = null;
+            bool? disableUserView = null;
 
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(OPTIONS_ITEMS_KEY);
             if (registryKey != null)
             {
                 try
                 {
-                    int tmp = (int)registryKey.GetValue("DisableUserView");
-                    if (tmp == 1)
+                    int value = (int)registryKey.GetValue("DisableUserView");
+                    if (value == 1)
                     {
-                        optionItems = true;
+                        disableUserView = true;
                     }
                     else
-                    if (tmp == 0)
+                    if (value == 0)
                     {
-                        optionItems = false;
+                        disableUserView = false;
                     }
                 }
                 catch { }
                 registryKey.Close();
             }
 
-            DisableUserView = optionItems;
+            DisableUserView = disableUserView;
 
         }
 
