@@ -91,7 +91,7 @@ namespace TorroVik.Core
             {
                 object instanceVar = Activator.CreateInstance(exportedType);
 
-                exportedType.InvokeMember("HtmlHelpInitWrap", BindingFlags.InvokeMethod, (Binder)null, instanceVar, new object[]
+                exportedType.InvokeMember("HtmlHelpInitWrap", BindingFlags.InvokeMethod, null, instanceVar, new object[]
                 {
                         strProductTitle,
                         strProduct_Version,
@@ -101,7 +101,7 @@ namespace TorroVik.Core
                         strHelpExtractExePath,
                         false
                 });
-                exportedType.InvokeMember("HtmlHelpDisplayTopicWrap", BindingFlags.InvokeMethod, (Binder)null, instanceVar, new object[] { strLandingPagePath });
+                exportedType.InvokeMember("HtmlHelpDisplayTopicWrap", BindingFlags.InvokeMethod, null, instanceVar, new object[] { strLandingPagePath });
             }
 
             _isHelpAccessed = true;
@@ -118,7 +118,7 @@ namespace TorroVik.Core
                 foreach (Type exportedType in _helpDllVar.GetExportedTypes())
                 {
                     object instanceVar = Activator.CreateInstance(exportedType);
-                    exportedType.InvokeMember("HtmlHelpCloseWrap", BindingFlags.InvokeMethod, (Binder)null, instanceVar, new object[0]);
+                    exportedType.InvokeMember("HtmlHelpCloseWrap", BindingFlags.InvokeMethod, null, instanceVar, new object[0]);
                 }
 
             }

@@ -59,9 +59,9 @@ namespace TorroVik.Core
             // Cell Style
             var convertedColor = GetColorFromHex("#4B4B4B");
             var cellStyleTemplate = new Style(typeof(DataGridCell));
-            cellStyleTemplate.Setters.Add(new Setter(ForegroundProperty, (Brush)(Foreground = new SolidColorBrush(convertedColor))));
-            cellStyleTemplate.Setters.Add(new Setter(BackgroundProperty, (Brush)(Background = Brushes.Transparent)));
-            cellStyleTemplate.Setters.Add(new Setter(BorderBrushProperty, (Brush)(BorderBrush = Brushes.Transparent)));
+            cellStyleTemplate.Setters.Add(new Setter(ForegroundProperty, Foreground = new SolidColorBrush(convertedColor)));
+            cellStyleTemplate.Setters.Add(new Setter(BackgroundProperty, Background = Brushes.Transparent));
+            cellStyleTemplate.Setters.Add(new Setter(BorderBrushProperty, BorderBrush = Brushes.Transparent));
             cellStyleTemplate.Setters.Add(new Setter(FocusableProperty, false));
             cellStyleTemplate.Setters.Add(new Setter(MarginProperty, new Thickness(5, 4, 5, 0)));
 
@@ -231,7 +231,7 @@ namespace TorroVik.Core
                     Header = "Time Checked Out",
                     Binding = new Binding("LicenseStartTime")
                     {
-                        StringFormat = $"{"yyyy-MMM-dd"} {CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern}"
+                        StringFormat = $"yyyy-MMM-dd {CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern}"
                     },
                     CellStyle = cellStyle
                 };

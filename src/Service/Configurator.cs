@@ -357,7 +357,7 @@ namespace TorroVik.Service
                     if(pingReply!=null && pingReply.Status != IPStatus.Success)
                     {
                         IPAddress[] hostIps = Dns.GetHostAddresses(serverName);
-                        if (hostIps[0].ToString() == IPAddress.Parse("127.0.0.1").ToString())
+                        if (hostIps[0].ToString() == IPAddress.Loopback.ToString())
                             return null;
                     }
                 }

@@ -386,7 +386,7 @@ namespace TorroVik.Service
             RegistryKey rk = Registry.LocalMachine;
             rk.DeleteSubKey(@"SOFTWARE\BELNELIA\SLM\Configuration\Servers", false);
             RegistryKey subKey = rk.CreateSubKey(@"SOFTWARE\BELNELIA\SLM\Configuration\Servers", RegistryKeyPermissionCheck.Default);
-            subKey.SetValue(1.ToString(), m_ForceServer, RegistryValueKind.String);
+            subKey.SetValue("1", m_ForceServer, RegistryValueKind.String);
             subKey.Close();
         }
 
