@@ -93,8 +93,6 @@ namespace TorroVik.Service
             {
                 if (Semaphore.TryOpenExisting(_semaphoreName, out semaphore))
                 {
-                    semaphore.Close();
-                    semaphore = Semaphore.OpenExisting(_semaphoreName);
                     newSemaphore = false;
                 }
             }
